@@ -20,8 +20,8 @@ namespace torneTec.Veos.Applications.VeosConsole
 
     private static bool CurrentUserIsRoot()
     {
-      // Only an exact, non-blank "0" matches; an unset UID counts as not root.
-      return CompareEnvironmentVariable("UID", "0");
+      // A process running as root, or an exact, non-blank UID of "0"; shells seldom export UID.
+      return Environment.IsPrivilegedProcess || CompareEnvironmentVariable("UID", "0");
     }
 
     private static bool CurrentUserIsSubtitutedRoot()

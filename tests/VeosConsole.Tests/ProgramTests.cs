@@ -12,10 +12,10 @@ namespace torneTec.Veos.Applications.VeosConsole.Tests
     private static readonly string Stubs =
       Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs"));
 
-    // Runs the built console with UID and SUDO_ removed unless a "NAME=value" sets them, path first on PATH.
-    private static (int ExitCode, string Output, string Error) Run(string[] arguments, string path = null, params string[] variables)
+    // Runs the built console as user, with UID and SUDO_ removed unless a "NAME=value" sets them, path first on PATH.
+    private static (int ExitCode, string Output, string Error) Run(string[] arguments, string path = null, string user = null, params string[] variables)
     {
-      var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+      var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UserName = user };
       start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "VeosConsole.dll"));
       foreach (var argument in arguments)
       {
@@ -74,10 +74,17 @@ namespace torneTec.Veos.Applications.VeosConsole.Tests
     [InlineData(false)]
     public void RootWarningAppearsForRootOrAFullSudoSession(bool warned, params string[] variables)
     {
-      var result = Run(new[] { "support" }, null, variables);
+      // Run as nobody when the tests run as root, so that only the variables can make it root.
+      var result = Run(new[] { "support" }, null, Environment.IsPrivilegedProcess ? "nobody" : null, variables);
 
       Assert.Equal(2, result.ExitCode);
       Assert.Equal(warned, result.Error.Contains(RootWarning));
+    }
+
+    [Fact]
+    public void RootWarningAppearsForTheRootUserWithoutUid()
+    {
+      Assert.Equal(Environment.IsPrivilegedProcess, Run(new[] { "support" }).Error.Contains(RootWarning));
     }
 
     [Fact]
@@ -85,7 +92,7 @@ namespace torneTec.Veos.Applications.VeosConsole.Tests
     {
       var arguments = new[] { "sim", "start", "my model", "", "a\"b", "c d\\", "e\\", "f\\\"g h" };
 
-      var result = Run(arguments, Stubs, "UID=0");
+      var result = Run(arguments, Stubs, null, "UID=0");
 
       Assert.Equal(0, result.ExitCode);
       Assert.Equal("[start]\n[my model]\n[]\n[a\"b]\n[c d\\]\n[e\\]\n[f\\\"g h]\n", result.Output);
