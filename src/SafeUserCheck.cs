@@ -11,7 +11,7 @@ namespace torneTec.Veos.Applications.VeosConsole
       if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) == false)
       {
         // Warns for a UID of 0 or for a sudo session, even if sudo switched to a non-root user.
-        if (CurrentUserIsRoot() || CurrentUserIsSubtitutedRoot())
+        if (CurrentUserIsRoot() || CurrentUserIsSubstitutedRoot())
         {
           actionToExecute?.Invoke();
         }
@@ -24,7 +24,7 @@ namespace torneTec.Veos.Applications.VeosConsole
       return Environment.IsPrivilegedProcess || CompareEnvironmentVariable("UID", "0");
     }
 
-    private static bool CurrentUserIsSubtitutedRoot()
+    private static bool CurrentUserIsSubstitutedRoot()
     {
       // All four variables must be present; their values are never checked.
       return HasAllEnvironmentVariables("SUDO_UID", "SUDO_GID", "SUDO_COMMAND", "SUDO_USER");
