@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
@@ -34,7 +35,7 @@ namespace torneTec.Veos.Applications.VeosConsole
     /// <summary>
     /// Blocks until veos-sim exits and returns its exit code unchanged.
     /// </summary>
-    private static int StartVeosSim(System.Collections.Generic.IEnumerable<string> arguments)
+    private static int StartVeosSim(IEnumerable<string> arguments)
     {
       var process = new Process();
 
@@ -49,7 +50,7 @@ namespace torneTec.Veos.Applications.VeosConsole
       return process.ExitCode;
     }
 
-    private static string FormatArguments(System.Collections.Generic.IEnumerable<string> arguments)
+    private static string FormatArguments(IEnumerable<string> arguments)
     {
       var result = new StringBuilder();
       var firstRun = true;
