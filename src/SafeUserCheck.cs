@@ -32,10 +32,9 @@ namespace torneTec.Veos.Applications.VeosConsole
 
     private static bool CompareEnvironmentVariable(string name, string value)
     {
-      var comparer = StringComparer.InvariantCulture;
       var currentValue = Environment.GetEnvironmentVariable(name);
 
-      return (string.IsNullOrWhiteSpace(currentValue) == false) && comparer.Equals(value, currentValue);
+      return (string.IsNullOrWhiteSpace(currentValue) == false) && StringComparer.InvariantCulture.Equals(value, currentValue);
     }
 
     private static bool HasAllEnvironmentVariables(params string[] variables)
